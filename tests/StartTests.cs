@@ -12,7 +12,8 @@ public class StartTests : IDisposable
     static readonly string PackageFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "/Lenovo/ImController/Plugins/EvritraBatteryGaugePackage";
     static readonly string Folder = PackageFolder + (Environment.Is64BitOperatingSystem ? "/x64/" : "/x86/");
     static readonly string Marker = Path.Combine(Path.GetTempPath(), "ToolbarPinIcon.marker");
-    readonly X509Certificate2 root = new X509Certificate2(Path.Combine(AppContext.BaseDirectory, "data/root.cer"));
+    static readonly string Data = AppContext.BaseDirectory + "data/";
+    readonly X509Certificate2 root = new X509Certificate2(Data + "root.cer");
 
     public StartTests()
     {
@@ -43,15 +44,15 @@ public class StartTests : IDisposable
     [Fact]
     public void IntactSignatureOpensShortcut()
     {
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "data/EvritraBatteryGaugePackage.dll"), Folder + "EvritraBatteryGaugePackage.dll");
+        File.Copy(Data + "EvritraBatteryGaugePackage.dll", Folder + "EvritraBatteryGaugePackage.dll");
         Assert.True(StartOpensShortcut());
     }
 
     [Fact]
     public void TamperedCopyDoesNotOpenShortcut()
     {
-        byte[] dll = File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "data/EvritraBatteryGaugePackage.dll"));
-        dll[0x300] ^= 0xFF;
+        byte[] dll = File.ReadAllBytes(Data + "EvritraBatteryGaugePackage.dll");
+        dll[0x300] ^= 0xFF; // a byte of the signed code, not of the signature
         File.WriteAllBytes(Folder + "EvritraBatteryGaugePackage.dll", dll);
         Assert.False(StartOpensShortcut());
     }
