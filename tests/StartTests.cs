@@ -12,7 +12,7 @@ public class StartTests : IDisposable
     static readonly string PackageFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + "/Lenovo/ImController/Plugins/EvritraBatteryGaugePackage";
     static readonly string Folder = PackageFolder + (Environment.Is64BitOperatingSystem ? "/x64/" : "/x86/");
     static readonly string Marker = Path.Combine(Path.GetTempPath(), "ToolbarPinIcon.marker");
-    static readonly string Data = AppContext.BaseDirectory + "data/";
+    static readonly string Data = Path.Combine(AppContext.BaseDirectory, "data") + "/";
     readonly X509Certificate2 root = new X509Certificate2(Data + "root.cer");
 
     public StartTests()
