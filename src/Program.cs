@@ -30,9 +30,9 @@ internal class Program
         try
         {
             Trace.WriteLine("BGXX PinIconToTaskbar #1");
-            string numbatApplicationFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) ?? @"C:\ProgramData";
+            string commonApplicationDataFolderPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) ?? @"C:\ProgramData";
             // The folder ends with a backslash so the file names below can be appended directly.
-            string currentBatteryGaugePackageFolderPath = numbatApplicationFolderPath + @"\Lenovo\ImController\Plugins\EvritraBatteryGaugePackage";
+            string currentBatteryGaugePackageFolderPath = commonApplicationDataFolderPath + @"\Lenovo\ImController\Plugins\EvritraBatteryGaugePackage";
             if (Environment.Is64BitOperatingSystem)
                 currentBatteryGaugePackageFolderPath += @"\x64\";
             else
