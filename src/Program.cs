@@ -68,8 +68,6 @@ internal class Program
         bool retVal = false;
         try
         {
-            // start is never read.
-            DateTime start = DateTime.Now;
             TrustStatus trustStatus = FileValidator.GetTrustStatus(filePath);
             Trace.WriteLine(String.Format("BGXX IsFileTrusted #1 {0}", trustStatus));
             if (trustStatus == TrustStatus.TRUSTED)
